@@ -23,6 +23,7 @@ namespace TSLib
                 // GetResponse sends the request and throws on a non-success status, so true means
                 // the server answered with success; the body is ignored.
                 WebResponse resp = req.GetResponse();
+                resp.Close();
                 return true;
             }
             catch (Exception x)
@@ -38,6 +39,7 @@ namespace TSLib
                 HttpWebRequest req;
                 req = (HttpWebRequest)WebRequest.Create("http://www.tweetsuggest.example/ts/TSAddTweet.php?tweet=" + HttpUtility.UrlEncode(TweetText));
                 WebResponse resp = req.GetResponse();
+                resp.Close();
                 return true;
             }
             catch(Exception x)
@@ -59,6 +61,7 @@ namespace TSLib
 
                 // Malformed XML throws here and ends in the null return.
                 c.ReadXml(resp.GetResponseStream());
+                resp.Close();
                 return c;
             }
             catch
@@ -76,6 +79,7 @@ namespace TSLib
                 InternetTweet t = new InternetTweet();
 
                 t.ReadXml(resp.GetResponseStream());
+                resp.Close();
                 return t;
             }
             catch
