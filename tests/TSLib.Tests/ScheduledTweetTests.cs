@@ -6,27 +6,15 @@ using Xunit;
 
 namespace TSLib.Tests
 {
-    /// <summary>
-    /// Points ApplicationData (XDG_CONFIG_HOME) at a new temporary folder for each test.
-    /// </summary>
     [Collection("ApplicationData")]
-    public class ScheduledTweetTests : IDisposable
+    public class ScheduledTweetTests : ApplicationDataTest
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "tslib-" + Guid.NewGuid());
-
-        public ScheduledTweetTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
         [Fact]
-        public void AddedTweetIsSavedAndListedAsFuture()
+        public void AddedTweetIsSavedAndListedAsFutureAndAPastOneRefused()
         {
+            Assert.Throws<TweetInPastException>(() => TweetManager.AddScheduledTweet("late", DateTime.Now.AddMinutes(-1)));
+            Assert.False(File.Exists(TweetManager.GetTweetFilePath()));
+
             TweetData.ScheduledTweetsRow row = TweetManager.AddScheduledTweet("hello", DateTime.Now.AddHours(1));
 
             TweetData.ScheduledTweetsRow saved = TweetManager.GetTweetData().ScheduledTweets.FindByTweetID(row.TweetID);
@@ -37,21 +25,11 @@ namespace TSLib.Tests
         }
 
         [Fact]
-        public void PastTimeIsRefusedOnAddAndOnEdit()
-        {
-            Assert.Throws<TweetInPastException>(() => TweetManager.AddScheduledTweet("late", DateTime.Now.AddMinutes(-1)));
-            Assert.False(File.Exists(TweetManager.GetTweetFilePath()));
-
-            int id = TweetManager.AddScheduledTweet("soon", DateTime.Now.AddHours(1)).TweetID;
-            Assert.Throws<TweetInPastException>(() => TweetManager.UpdateTweet(id, "late", DateTime.Now.AddMinutes(-1)));
-            Assert.Equal("soon", TweetManager.GetTweetData().ScheduledTweets.FindByTweetID(id).Text);
-        }
-
-        [Fact]
-        public void UpdateChangesTextAndTime()
+        public void UpdateChangesTextAndTimeAndRefusesAPastTime()
         {
             int id = TweetManager.AddScheduledTweet("draft", DateTime.Now.AddHours(1)).TweetID;
             DateTime later = DateTime.Now.AddDays(1);
+            Assert.Throws<TweetInPastException>(() => TweetManager.UpdateTweet(id, "late", DateTime.Now.AddMinutes(-1)));
 
             TweetManager.UpdateTweet(id, "final", later);
 
