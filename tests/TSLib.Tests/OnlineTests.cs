@@ -27,24 +27,17 @@ namespace TSLib.Tests
         }
 
         [Fact]
-        public void SendTweetPostsItsTextAndMarksItCompleted()
+        public void SendTweetPostsItsTextAndMarksItCompletedUnlessRefused()
         {
+            int refused = TweetManager.AddScheduledTweet("refused", DateTime.Now.AddHours(1)).TweetID;
             int id = TweetManager.AddScheduledTweet("hello & goodbye", DateTime.Now.AddHours(1)).TweetID;
 
+            Assert.Throws<TweetFailedToSendToTwitter>(() => TweetManager.SendTweet(refused, TweetManager.GetTweetData(), "ck", "cs", "unknown", "as"));
             TweetManager.SendTweet(id, TweetManager.GetTweetData(), "ck", "cs", "at", "as");
 
             Assert.Equal(new object[] { "hello & goodbye" }, server.State["statuses"]);
             Assert.True(TweetManager.GetTweetData().ScheduledTweets.FindByTweetID(id).Completed);
-        }
-
-        [Fact]
-        public void RefusedPostThrowsAndLeavesTheTweetPending()
-        {
-            int id = TweetManager.AddScheduledTweet("hello", DateTime.Now.AddHours(1)).TweetID;
-
-            Assert.Throws<TweetFailedToSendToTwitter>(() => TweetManager.SendTweet(id, TweetManager.GetTweetData(), "ck", "cs", "unknown", "as"));
-
-            Assert.False(TweetManager.GetTweetData().ScheduledTweets.FindByTweetID(id).Completed);
+            Assert.False(TweetManager.GetTweetData().ScheduledTweets.FindByTweetID(refused).Completed);
         }
 
         [Fact]
