@@ -60,8 +60,14 @@ namespace TSLib
                 Categories c = new Categories();
 
                 // Malformed XML throws here and ends in the null return.
-                c.ReadXml(resp.GetResponseStream());
-                resp.Close();
+                try
+                {
+                    c.ReadXml(resp.GetResponseStream());
+                }
+                finally
+                {
+                    resp.Close();
+                }
                 return c;
             }
             catch
@@ -78,8 +84,14 @@ namespace TSLib
                 WebResponse resp = req.GetResponse();
                 InternetTweet t = new InternetTweet();
 
-                t.ReadXml(resp.GetResponseStream());
-                resp.Close();
+                try
+                {
+                    t.ReadXml(resp.GetResponseStream());
+                }
+                finally
+                {
+                    resp.Close();
+                }
                 return t;
             }
             catch

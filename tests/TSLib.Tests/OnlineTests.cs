@@ -80,6 +80,9 @@ namespace TSLib.Tests
         [Fact]
         public void DownloadCategoriesListsTheSitesCategories()
         {
+            File.WriteAllText(server.StateFile, "{\"categories\": [\"\\f\"]}");
+            Assert.Null(InternetManager.DownloadCategories());
+            Assert.Null(InternetManager.DownloadCategories());
             File.WriteAllText(server.StateFile, "{\"categories\": [\"News\", \"Sport\"]}");
 
             Categories categories = InternetManager.DownloadCategories();
@@ -90,7 +93,9 @@ namespace TSLib.Tests
         [Fact]
         public void DownloadTweetsHoldsThatCategorysTweetsOnly()
         {
-            File.WriteAllText(server.StateFile, "{\"tweets\": [{\"text\": \"goal\", \"category\": \"Sport\"}, {\"text\": \"vote\", \"category\": \"News\"}]}");
+            File.WriteAllText(server.StateFile, "{\"tweets\": [{\"text\": \"goal\", \"category\": \"Sport\"}, {\"text\": \"\\f\", \"category\": \"News\"}]}");
+            Assert.Null(InternetManager.DownloadTweets("News"));
+            Assert.Null(InternetManager.DownloadTweets("News"));
 
             InternetTweet tweets = InternetManager.DownloadTweets("Sport");
 
