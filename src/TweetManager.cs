@@ -39,20 +39,20 @@ namespace TSLib
                 return;
             }
             FileStream fs = new FileStream(GetAccessTokenFilePath(), FileMode.Open);
-            StreamReader sw = new StreamReader(fs);
+            StreamReader sr = new StreamReader(fs);
             // An empty file is treated like a missing one: both values come back as empty strings.
-            if (sw.EndOfStream)
+            if (sr.EndOfStream)
             {
-                sw.Close();
+                sr.Close();
                 token = "";
                 secret = "";
                 return;
             }
             // Expects two lines, token then secret, in the order SaveAccessTokenData writes them;
             // a file with only one line gives a null secret line.
-            string t = sw.ReadLine();
-            string s = sw.ReadLine();
-            sw.Close();
+            string t = sr.ReadLine();
+            string s = sr.ReadLine();
+            sr.Close();
             // Tokens are stored as hex of DPAPI output bound to the current Windows user, so
             // another user or machine cannot unprotect this file and Unprotect throws.
             token = ASCIIEncoding.ASCII.GetString(ProtectedData.Unprotect(HexStringTobytes(t), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
