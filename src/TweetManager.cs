@@ -63,10 +63,10 @@ namespace TSLib
         {
             try
             {
-                var o = FluentTwitter.CreateRequest()
+                var request = FluentTwitter.CreateRequest()
                     .AuthenticateWith(consumerKey, consumerSecret, token, tokensecret)
                     .Friendships().Befriend(user);
-                o.Request();
+                request.Request();
             }
             catch (Exception ex)
             {
